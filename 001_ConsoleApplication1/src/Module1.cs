@@ -53,7 +53,7 @@ namespace ConsoleApplication1
 
             // Polls once per second until the drive reports idle; a state value outside the
             // table's range would throw here.
-            while (MCDBControl1.State() != LorbeZo.ComponentStates.csIdle)
+            while (MCDBControl1.State() != LorbeZo.ComponentStates.Idle)
             {
                 Console.Write("\r>>> MCDBN State : " + DriveStates[(int)MCDBControl1.State()]);
                 System.Threading.Thread.Sleep(1000);

@@ -320,6 +320,7 @@ namespace FullDemo
             this.bBurnISO.Size = new System.Drawing.Size(75, 23);
             this.bBurnISO.TabIndex = 42;
             this.bBurnISO.Text = "Burn .ISO";
+            this.bBurnISO.Click += new System.EventHandler(this.bBurnISO_Click);
             // 
             // cbUDFBridge
             // 
@@ -433,16 +434,19 @@ namespace FullDemo
             this.clbFiles.TabIndex = 48;
             this.clbFiles.ThreeDCheckBoxes = true;
             this.clbFiles.DragDrop += new System.Windows.Forms.DragEventHandler(this.clbFiles_DragDrop);
+            this.clbFiles.DragEnter += new System.Windows.Forms.DragEventHandler(this.clbFiles_DragEnter);
             // 
             // mnuFiles
             // 
             this.mnuFiles.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.MenuItem3});
+            this.mnuFiles.Popup += new System.EventHandler(this.ContextMenu1_Popup);
             // 
             // MenuItem3
             // 
             this.MenuItem3.Index = 0;
             this.MenuItem3.Text = "Remove Selection";
+            this.MenuItem3.Click += new System.EventHandler(this.MenuItem3_Click);
             // 
             // Panel9
             // 
@@ -773,8 +777,8 @@ namespace FullDemo
             AppendLog(MTINFO, "Number of sessions on disc are " + McdbControl1.SessionsOnDisc());
             AppendLog(MTINFO, "Disc is Erasable? " + McdbControl1.Erasable());
             AppendLog(MTINFO, "Disc is Writable? " + McdbControl1.Writable());
-            AppendLog(MTINFO, "Drive can Write on CD-R ? " + McdbControl1.DeviceCan(DeviceCanTypes.WriteCDR));
-            AppendLog(MTINFO, "Drive can Write on DVD-R ? " + McdbControl1.DeviceCan(DeviceCanTypes.WriteDVDR));
+            AppendLog(MTINFO, "Drive can Write on CD-R ? " + McdbControl1.DeviceCan(DeviceCanTypes.Write_CDR));
+            AppendLog(MTINFO, "Drive can Write on DVD-R ? " + McdbControl1.DeviceCan(DeviceCanTypes.Write_DVDR));
 
         }
         
@@ -804,9 +808,14 @@ namespace FullDemo
         private void ContextMenu1_Popup(object sender, System.EventArgs e)
         {
             if (clbFiles.SelectedIndex == -1)
-                mRemove.Enabled = false;
+                MenuItem3.Enabled = false;
             else
-                mRemove.Enabled = true;
+                MenuItem3.Enabled = true;
+        }
+
+        private void MenuItem3_Click(object sender, System.EventArgs e)
+        {
+            clbFiles.Items.RemoveAt(clbFiles.SelectedIndex);
         }
 
         public void AddFiles()
@@ -918,7 +927,7 @@ namespace FullDemo
             {
                 AppendLog(MTDONE, "EraseDisc Done !!!" + (char)13);
             }
-            UpdateStatus(ComponentStates.clsWriting);
+            UpdateStatus(ComponentStates.Writing);
             // The bar is reset so the next operation starts empty on a 0 to 100 scale.
             pb.Value = pb.Minimum;
             pb.Maximum = 100;
@@ -935,7 +944,7 @@ namespace FullDemo
                     return;
             }
             AppendLog(MTDONE, "Smart Reference Generation Done,  will save " + SavedBytes + " Bytes");
-            UpdateStatus(ComponentStates.clsGenSmShot);
+            UpdateStatus(ComponentStates.Gen_Sm_References);
             BurnFiles();
         }
 
@@ -949,7 +958,7 @@ namespace FullDemo
             {
                 AppendLog(MTDONE, "Write Done, Success!!!" + (char)13);
             }
-            UpdateStatus(ComponentStates.clsWriting);
+            UpdateStatus(ComponentStates.Writing);
         }
 
         private void McdbControl1_OnVerifyDone(int DeviceId, int FileId, bool Failed)
@@ -978,7 +987,7 @@ namespace FullDemo
                     AppendLog(MTDONE, "Verify Done, No error found!" + (char)13);
                 }
             }
-            UpdateStatus(ComponentStates.clsVerifying);
+            UpdateStatus(ComponentStates.Verifying);
         }
 
         private void bVerify_Click(object sender, System.EventArgs e)
@@ -989,9 +998,9 @@ namespace FullDemo
 
         private void UpdateStatus(LorbeZo.ComponentStates State)
         {
-            if (State == ComponentStates.clsIdle)
+            if (State == ComponentStates.Idle)
                 msg.Text = "Idle";
-            else if (State == ComponentStates.clsErasing)
+            else if (State == ComponentStates.Erasing)
             {
                 pb.Maximum = 100;
                 // Erasing reports no progress, so the bar bounces back and forth. i2 flips sign
@@ -1003,32 +1012,32 @@ namespace FullDemo
                 pb.Value = pb.Value + i2;
                 msg.Text = "Erasing ...";
             }
-            else if (State == ComponentStates.clsClosing)
+            else if (State == ComponentStates.ClosingTrack)
             {
                 msg.Text = "Closing Track ...";
                 this.pbDB.Maximum = McdbControl1.DeviceBufferSize();
                 this.pbDB.Value = McdbControl1.DeviceBufferPosition();
             }
-            else if (State == ComponentStates.clsPreparing)
+            else if (State == ComponentStates.Preparing)
             {
                 msg.Text = "Preparing ...";
             }
-            else if (State == ComponentStates.clsAborting)
+            else if (State == ComponentStates.Aborting)
             {
                 msg.Text = "Aborting ...";
             }
-            else if (State == ComponentStates.clsWriteAborting)
+            else if (State == ComponentStates.BurnError_Aborting)
             {
                 msg.Text = "Aborting ...";
             }
-            else if (State == ComponentStates.clsGenSmShot)
+            else if (State == ComponentStates.Gen_Sm_References)
             {
                 pb.Maximum = McdbControl1.SmartReferencesSize();
                 pb.Value = McdbControl1.SmartReferencesProgress();
                 lSize.Text = Conversion.Str(pb.Value * 0.002).Trim() + "/" + Conversion.Str(pb.Maximum * 0.002).Trim();
                 msg.Text = "Gen Sm References ...";
             }
-            else if (State == ComponentStates.clsWriting)
+            else if (State == ComponentStates.Writing)
             {
                 // Maximum is set before Value. A Value above the old Maximum would throw
                 // ArgumentOutOfRangeException. The same order holds for every bar below.
@@ -1043,7 +1052,7 @@ namespace FullDemo
                 this.pbSB.Value = McdbControl1.CachePosition();
                 msg.Text = "Writing ...";
             }
-            else if (State == ComponentStates.clsVerifying)
+            else if (State == ComponentStates.Verifying)
             {
                 pb.Maximum = McdbControl1.VerifyDataSize();
                 pb.Value = McdbControl1.VerifyProgress();
@@ -1063,7 +1072,18 @@ namespace FullDemo
 
         private void clbFiles_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
         {
-            
+            // Dropped files and folders join the list as Select Files and Select Folder add them.
+            foreach (string sFileName in (string[])e.Data.GetData(DataFormats.FileDrop))
+            {
+                clbFiles.Items.Add(sFileName);
+            }
+            bVerify.Enabled = false;
+        }
+
+        private void clbFiles_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+                e.Effect = DragDropEffects.Copy;
         }
 
         private void cbSpeed_DropDown(System.Object sender, System.EventArgs e)
@@ -1115,6 +1135,17 @@ namespace FullDemo
         private void bAbort_Click(object sender, System.EventArgs e)
         {
             McdbControl1.AbortOperation();
+        }
+
+        private void bBurnISO_Click(object sender, System.EventArgs e)
+        {
+            // The image is written as it is; completion arrives in McdbControl1_OnWriteDone.
+            OpenFileDialog oid = new OpenFileDialog();
+            oid.Filter = sfd.Filter;
+            if (oid.ShowDialog() == System.Windows.Forms.DialogResult.OK && McdbControl1.BurnISOImage(oid.FileName))
+            {
+                AppendLog(MTINFO, "Now Burning ISO Image .... " + oid.FileName);
+            }
         }
     }
 

@@ -126,7 +126,7 @@ namespace LorbeZo
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool EraseDisc([MarshalAs(UnmanagedType.I1)] bool Quick)
 		{
-			return MCDBNET3.MCDBNET3.EraseDisc(this.mcdb, true, 0, 0);
+			return MCDBNET3.MCDBNET3.EraseDisc(this.mcdb, Quick, 0, 0);
 		}
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool GenerateSmartReferences()
@@ -633,6 +633,7 @@ namespace LorbeZo
 
 		private void dtor_MCDBControl()
 		{
+			MCDBNET3.MCDBNET3.release_burner(this.mcdb);
 		}
 
 		/// <summary>
