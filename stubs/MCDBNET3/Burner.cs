@@ -30,7 +30,7 @@ namespace MCDBNET3
 	internal class Burner
 	{
 		// Numbered as LorbeZo.ComponentStates.
-		public const int Idle = 0, Writing = 1, Erasing = 2, ClosingTrack = 4, Preparing = 5, Aborting = 6, BurnErrorAborting = 8, Verifying = 9, ClosingDisc = 10, GenSmartReferences = 11;
+		public const int Idle = 0, Writing = 1, Erasing = 2, ClosingTrack = 4, Preparing = 5, Aborting = 6, Verifying = 9, ClosingDisc = 10, GenSmartReferences = 11;
 		public const uint NoDevice = 1, NoDisc = 2, NotWritable = 3, NoRoom = 4, NotFound = 5, NotErasable = 6, Busy = 7, Exists = 8, Failed = 9, Aborted = 10, TrayLocked = 11;
 		// The drive's buffer, in KB.
 		public const int BufferSize = 2048;
@@ -312,7 +312,6 @@ namespace MCDBNET3
 			if (error != null)
 			{
 				this.Fail(this.abort ? Aborted : Failed, error.Message);
-				this.Step(BurnErrorAborting);
 			}
 			this.Speed = this.CachePosition = this.BufferPosition = 0;
 			this.ReadingFile = this.WritingFile = -1;
