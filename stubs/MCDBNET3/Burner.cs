@@ -58,6 +58,12 @@ namespace MCDBNET3
 		public bool ConsoleEvents;
 		private volatile bool abort;
 
+		/// <summary>The 2048-byte blocks that bytes fill.</summary>
+		public static int Blocks(long bytes)
+		{
+			return (int)((bytes + 2047) / 2048);
+		}
+
 		public bool Fail(uint number, string text)
 		{
 			this.ErrorNumber = number;
@@ -247,20 +253,32 @@ namespace MCDBNET3
 			}
 			return builder.Build();
 		}
-		/// <summary>Lays the project out; returns its size in 2048-byte blocks, or -1.</summary>
-		public int Prepare()
+		/// <summary>The image to write, imageFile or else the project laid out, and its ImageSize; null (with an error) when it can't be had.</summary>
+		private Stream Image(string imageFile)
 		{
+			if (imageFile != null && !File.Exists(SourcePath(imageFile)))
+			{
+				this.Fail(NotFound, "File not found: " + imageFile);
+				return null;
+			}
 			try
 			{
-				using (Stream image = this.Layout())
-				{
-					return this.ImageSize = (int)((image.Length + 2047) / 2048);
-				}
+				Stream image = imageFile != null ? File.OpenRead(SourcePath(imageFile)) : this.Layout();
+				this.ImageSize = Blocks(image.Length);
+				return image;
 			}
 			catch (Exception e)
 			{
 				this.Fail(Failed, e.Message);
-				return -1;
+				return null;
+			}
+		}
+		/// <summary>Lays the project out; returns its size in 2048-byte blocks, or -1.</summary>
+		public int Prepare()
+		{
+			using (Stream image = this.Image(null))
+			{
+				return image == null ? -1 : this.ImageSize;
 			}
 		}
 
@@ -293,13 +311,18 @@ namespace MCDBNET3
 				this.State = state;
 			}
 		}
-		/// <summary>Waits until bytes have taken their time at speed KB/s (0: no wait); stops an aborted job.</summary>
-		private void Pace(Stopwatch clock, long bytes, int speed)
+		/// <summary>Stops an aborted job.</summary>
+		private void CheckAbort()
 		{
 			if (this.abort)
 			{
 				throw new OperationCanceledException("The operation was aborted");
 			}
+		}
+		/// <summary>Waits until bytes have taken their time at speed KB/s (0: no wait); stops an aborted job.</summary>
+		private void Pace(Stopwatch clock, long bytes, int speed)
+		{
+			this.CheckAbort();
 			long due = speed == 0 ? 0 : bytes * 1000 / 1024 / speed - clock.ElapsedMilliseconds;
 			if (due > 0)
 			{
@@ -350,35 +373,26 @@ namespace MCDBNET3
 			{
 				return false;
 			}
-			if (imageFile == null)
+			Stream image = this.Image(imageFile);
+			if (image == null)
 			{
-				if (this.Prepare() < 0)
-				{
-					return false;
-				}
-			}
-			else if (!File.Exists(SourcePath(imageFile)))
-			{
-				return this.Fail(NotFound, "File not found: " + imageFile);
-			}
-			else
-			{
-				this.ImageSize = (int)((new FileInfo(SourcePath(imageFile)).Length + 2047) / 2048);
+				return false;
 			}
 			if (drive != null && this.ImageSize > drive.TotalBlocks - drive.UsedBlocks)
 			{
+				image.Dispose();
 				return this.Fail(NoRoom, "The disc has no room for " + this.ImageSize + " blocks");
 			}
 			this.BlocksWritten = 0;
-			return this.Start(Preparing, delegate { this.WriteJob(drive, isoFile, imageFile); });
+			return this.Start(Preparing, delegate { this.WriteJob(drive, isoFile, image); });
 		}
-		private void WriteJob(Drive drive, string isoFile, string imageFile)
+		private void WriteJob(Drive drive, string isoFile, Stream image)
 		{
 			Exception error = null;
 			string target = SourcePath(drive != null ? drive.DiscFile + ".part" : isoFile);
 			try
 			{
-				using (Stream image = imageFile != null ? File.OpenRead(SourcePath(imageFile)) : this.Layout())
+				using (image)
 				using (Stream output = drive != null && this.TestWrite ? Stream.Null : new FileStream(target, FileMode.Create))
 				{
 					this.Step(Writing);
@@ -434,7 +448,7 @@ namespace MCDBNET3
 		{
 			for (int id = this.Entries.Count - 1; id >= 0 && offset < 0; id--)
 			{
-				offset += this.Entries[id].IsDirectory ? 0 : (this.Entries[id].Size + 2047) / 2048 * 2048;
+				offset += this.Entries[id].IsDirectory ? 0 : Blocks(this.Entries[id].Size) * 2048L;
 				if (offset >= 0 && !this.Entries[id].IsDirectory)
 				{
 					return id;
@@ -479,7 +493,7 @@ namespace MCDBNET3
 			List<Entry> files = this.DisableSmartReferences ? new List<Entry>() : this.Entries.FindAll(e => !e.IsDirectory);
 			long total = 0;
 			files.ForEach(e => total += e.Size);
-			this.SmartSize = (int)((total + 2047) / 2048);
+			this.SmartSize = Blocks(total);
 			this.SmartProgress = 0;
 			return this.Start(GenSmartReferences, delegate
 			{
@@ -498,10 +512,7 @@ namespace MCDBNET3
 							}
 							done += file.Size;
 							this.SmartProgress = (int)(done / 2048);
-							if (this.abort)
-							{
-								throw new OperationCanceledException("The operation was aborted");
-							}
+							this.CheckAbort();
 						}
 					}
 				}
@@ -523,7 +534,7 @@ namespace MCDBNET3
 			}
 			long total = 0;
 			this.Entries.ForEach(e => total += e.IsDirectory ? 0 : e.Size);
-			this.VerifySize = (int)((total + 2047) / 2048);
+			this.VerifySize = Blocks(total);
 			this.VerifyProgress = 0;
 			return this.Start(Verifying, delegate
 			{
@@ -595,7 +606,7 @@ namespace MCDBNET3
 							}
 						}
 						done += read;
-						this.VerifyProgress = (int)Math.Min(this.VerifySize, (done + 2047) / 2048);
+						this.VerifyProgress = Math.Min(this.VerifySize, Blocks(done));
 						this.Pace(clock, done, speed);
 					}
 				}

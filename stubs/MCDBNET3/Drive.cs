@@ -98,7 +98,7 @@ namespace MCDBNET3
 		}
 		public int UsedBlocks
 		{
-			get { return this.Ready ? (int)((new FileInfo(this.DiscFile).Length + 2047) / 2048) : 0; }
+			get { return this.Ready ? Burner.Blocks(new FileInfo(this.DiscFile).Length) : 0; }
 		}
 		public static bool Can(int capability)
 		{
@@ -124,7 +124,7 @@ namespace MCDBNET3
 		}
 		public int MaxSpeed
 		{
-			get { return this.Speeds[this.Speeds.Length - 1]; }
+			get { return this.Speed(int.MaxValue); }
 		}
 		/// <summary>The highest supported speed not above the request, else the lowest.</summary>
 		public int Speed(int request)
