@@ -222,9 +222,9 @@ namespace Tests
 				form.clbFiles.Items.Add(drives.Source("a.txt", "alpha"));
 				Burn(form);
 				form.bInfo.PerformClick();
-				foreach (string line in new[] { "Drive is Ready? True", "Drive is Burner? True", "Disc in Drive is CD-R", "Total Capacity of Disc is 702", "Free Space available on Disc is 702", "Volume Label of Disc is \"NEW_VOLUME\"", "Number of sessions on disc are 1", "Disc is Erasable? False", "Disc is Writable? True", "Drive can Write on CD-R ? True", "Drive can Write on DVD-R ? True" })
+				foreach (string line in new[] { "Drive is Ready? True", "Drive is Burner? True", "Disc in Drive is CD-R", "Total Capacity of Disc is 702.83 MB", "Free Space available on Disc is 702.78 MB", "Volume Label of Disc is \"NEW_VOLUME\"", "Number of sessions on disc are 1", "Disc is Erasable? False", "Disc is Writable? True", "Drive can Write on CD-R ? True", "Drive can Write on DVD-R ? True" })
 				{
-					Assert.Contains(line, form.eLogs.Text);
+					Assert.Contains(">>> " + line, form.eLogs.Lines);
 				}
 				Close(form);
 			}

@@ -681,9 +681,8 @@ namespace FullDemo
 
         private void AppendLog(int msgType, string str)
         {
-            // Each entry ends in a carriage return. Messages that add their own (char)13 leave a
-            // blank line after them.
-            eLogs.AppendText(">>> " + str + (char)13);
+            // Each entry ends in a line break.
+            eLogs.AppendText(">>> " + str + Environment.NewLine);
          
             eLogs.ScrollToCaret();
             eLogs.Refresh();
