@@ -35,13 +35,17 @@ namespace LorbeZo
 		public bool BuildISOImage(string FileName)
 		{
 			IntPtr ptr = Marshal.StringToHGlobalUni(FileName);
-			return MCDBNET3.MCDBNET3.BuildISOImage(this.mcdb, (char*)((void*)ptr));
+			bool result = MCDBNET3.MCDBNET3.BuildISOImage(this.mcdb, (char*)((void*)ptr));
+			Marshal.FreeHGlobal(ptr);
+			return result;
 		}
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool BurnISOImage(string FileName)
 		{
 			IntPtr ptr = Marshal.StringToHGlobalUni(FileName);
-			return MCDBNET3.MCDBNET3.BurnISOImage(this.mcdb, (char*)((void*)ptr));
+			bool result = MCDBNET3.MCDBNET3.BurnISOImage(this.mcdb, (char*)((void*)ptr));
+			Marshal.FreeHGlobal(ptr);
+			return result;
 		}
 		public string ErrorString()
 		{

@@ -104,7 +104,10 @@ namespace LorbeZo
 		{
 			IntPtr ptr = Marshal.StringToHGlobalAnsi(wnASPIDLLPath);
 			IntPtr ptr2 = Marshal.StringToHGlobalAnsi(Reserved2);
-			return MCDBNET3.MCDBNET3.InitializeASPI(this.mcdb, NoInternalASPI, (sbyte*)((void*)ptr), (uint)Reserved1, (sbyte*)((void*)ptr2));
+			bool result = MCDBNET3.MCDBNET3.InitializeASPI(this.mcdb, NoInternalASPI, (sbyte*)((void*)ptr), (uint)Reserved1, (sbyte*)((void*)ptr2));
+			Marshal.FreeHGlobal(ptr);
+			Marshal.FreeHGlobal(ptr2);
+			return result;
 		}
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool InitializeASPI()
@@ -122,6 +125,7 @@ namespace LorbeZo
 		{
 			IntPtr ptr = Marshal.StringToHGlobalAnsi(Reserved2);
 			MCDBNET3.MCDBNET3.clear_all_ex(this.mcdb, (uint)Reserved1, (sbyte*)((void*)ptr));
+			Marshal.FreeHGlobal(ptr);
 		}
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool EraseDisc([MarshalAs(UnmanagedType.I1)] bool Quick)
@@ -178,6 +182,7 @@ namespace LorbeZo
 			{
 				IntPtr ptr = Marshal.StringToHGlobalUni(value);
 				MCDBNET3.MCDBNET3.put_VolumeID(this.mcdb, (char*)((void*)ptr));
+				Marshal.FreeHGlobal(ptr);
 			}
 		}
 		public bool FinalizeDisc
@@ -265,7 +270,9 @@ namespace LorbeZo
 		{
 			IntPtr ptr = Marshal.StringToHGlobalUni(DestinationDir);
 			// The session number is cut to one byte; 256 becomes 0.
-			return MCDBNET3.MCDBNET3.ImportSession(this.mcdb, (byte)SessionNo, (char*)((void*)ptr));
+			int result = MCDBNET3.MCDBNET3.ImportSession(this.mcdb, (byte)SessionNo, (char*)((void*)ptr));
+			Marshal.FreeHGlobal(ptr);
+			return result;
 		}
 		public int Prepare()
 		{
@@ -291,7 +298,9 @@ namespace LorbeZo
 		public bool BootImage(string Path)
 		{
 			IntPtr ptr = Marshal.StringToHGlobalAnsi(Path);
-			return MCDBNET3.MCDBNET3.BootImage(this.mcdb, (sbyte*)((void*)ptr));
+			bool result = MCDBNET3.MCDBNET3.BootImage(this.mcdb, (sbyte*)((void*)ptr));
+			Marshal.FreeHGlobal(ptr);
+			return result;
 		}
 		public int CreateSmartReference(string ReferenceToFile, string DestinationDir, string LongFileName, string ShortFileName)
 		{
@@ -299,7 +308,12 @@ namespace LorbeZo
 			IntPtr ptr2 = Marshal.StringToHGlobalUni(DestinationDir);
 			IntPtr ptr3 = Marshal.StringToHGlobalUni(LongFileName);
 			IntPtr ptr4 = Marshal.StringToHGlobalUni(ShortFileName);
-			return MCDBNET3.MCDBNET3.CreateSmartReference(this.mcdb, (char*)((void*)ptr), (char*)((void*)ptr2), (char*)((void*)ptr3), (char*)((void*)ptr4));
+			int result = MCDBNET3.MCDBNET3.CreateSmartReference(this.mcdb, (char*)((void*)ptr), (char*)((void*)ptr2), (char*)((void*)ptr3), (char*)((void*)ptr4));
+			Marshal.FreeHGlobal(ptr);
+			Marshal.FreeHGlobal(ptr2);
+			Marshal.FreeHGlobal(ptr3);
+			Marshal.FreeHGlobal(ptr4);
+			return result;
 		}
 		public int InsertFile(string Path, string FileName)
 		{
@@ -307,14 +321,20 @@ namespace LorbeZo
 			IntPtr ptr2 = Marshal.StringToHGlobalUni(Path);
 			// The native call takes the path first and the file name second, the reverse of the
 			// order the strings are converted in.
-			return MCDBNET3.MCDBNET3.InsertFile(this.mcdb, (char*)((void*)ptr2), (char*)((void*)ptr));
+			int result = MCDBNET3.MCDBNET3.InsertFile(this.mcdb, (char*)((void*)ptr2), (char*)((void*)ptr));
+			Marshal.FreeHGlobal(ptr);
+			Marshal.FreeHGlobal(ptr2);
+			return result;
 		}
 		public int CreateDir(string Path, string DirName)
 		{
 			IntPtr ptr = Marshal.StringToHGlobalUni(DirName);
 			IntPtr ptr2 = Marshal.StringToHGlobalUni(Path);
 			// As in InsertFile, the path is passed first and the directory name second.
-			return MCDBNET3.MCDBNET3.CreateDir(this.mcdb, (char*)((void*)ptr2), (char*)((void*)ptr));
+			int result = MCDBNET3.MCDBNET3.CreateDir(this.mcdb, (char*)((void*)ptr2), (char*)((void*)ptr));
+			Marshal.FreeHGlobal(ptr);
+			Marshal.FreeHGlobal(ptr2);
+			return result;
 		}
 		public int InsertFileWithName(string Path, string FileName, string LongNameOnDisc, string ShortNameOnDisc)
 		{
@@ -323,14 +343,23 @@ namespace LorbeZo
 			IntPtr ptr3 = Marshal.StringToHGlobalUni(LongNameOnDisc);
 			IntPtr ptr4 = Marshal.StringToHGlobalUni(ShortNameOnDisc);
 			// The native order is path, file name, long name, short name.
-			return MCDBNET3.MCDBNET3.InsertFileWithName(this.mcdb, (char*)((void*)ptr2), (char*)((void*)ptr), (char*)((void*)ptr3), (char*)((void*)ptr4));
+			int result = MCDBNET3.MCDBNET3.InsertFileWithName(this.mcdb, (char*)((void*)ptr2), (char*)((void*)ptr), (char*)((void*)ptr3), (char*)((void*)ptr4));
+			Marshal.FreeHGlobal(ptr);
+			Marshal.FreeHGlobal(ptr2);
+			Marshal.FreeHGlobal(ptr3);
+			Marshal.FreeHGlobal(ptr4);
+			return result;
 		}
 		public int InsertDir(string DestinationPath, string FilesPath, string FilesSpecs, [MarshalAs(UnmanagedType.I1)] bool Recursive, [MarshalAs(UnmanagedType.I1)] bool SavePath)
 		{
 			IntPtr ptr = Marshal.StringToHGlobalUni(DestinationPath);
 			IntPtr ptr2 = Marshal.StringToHGlobalUni(FilesPath);
 			IntPtr ptr3 = Marshal.StringToHGlobalUni(FilesSpecs);
-			return MCDBNET3.MCDBNET3.InsertDir(this.mcdb, (char*)((void*)ptr), (char*)((void*)ptr2), (char*)((void*)ptr3), Recursive, SavePath);
+			int result = MCDBNET3.MCDBNET3.InsertDir(this.mcdb, (char*)((void*)ptr), (char*)((void*)ptr2), (char*)((void*)ptr3), Recursive, SavePath);
+			Marshal.FreeHGlobal(ptr);
+			Marshal.FreeHGlobal(ptr2);
+			Marshal.FreeHGlobal(ptr3);
+			return result;
 		}
 		public int CachePosition()
 		{
