@@ -43,7 +43,7 @@ namespace ConsoleApplication1
             else
             {
                 Console.WriteLine("!!! Burn start failed "
-                    + MCDBControl1.ErrorString() + "\r"
+                    + MCDBControl1.ErrorString() + Environment.NewLine
                     + "Press <Enter> to Exit");
                 Console.ReadLine();
                 // Ends the whole process, so the polling loop is never reached after a failed
