@@ -35,7 +35,7 @@ namespace LorbeZo
 		public bool BuildISOImage(string FileName)
 		{
 			IntPtr ptr = Marshal.StringToHGlobalUni(FileName);
-			bool result = MCDBNET3.MCDBNET3.BuildISOImage(this.mcdb, (char*)((void*)ptr));
+			bool result = MCDBNET3.MCDBNET3.BuildISOImage(this.mcdb, (char*)ptr);
 			Marshal.FreeHGlobal(ptr);
 			return result;
 		}
@@ -43,7 +43,7 @@ namespace LorbeZo
 		public bool BurnISOImage(string FileName)
 		{
 			IntPtr ptr = Marshal.StringToHGlobalUni(FileName);
-			bool result = MCDBNET3.MCDBNET3.BurnISOImage(this.mcdb, (char*)((void*)ptr));
+			bool result = MCDBNET3.MCDBNET3.BurnISOImage(this.mcdb, (char*)ptr);
 			Marshal.FreeHGlobal(ptr);
 			return result;
 		}

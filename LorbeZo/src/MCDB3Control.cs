@@ -104,7 +104,7 @@ namespace LorbeZo
 		{
 			IntPtr ptr = Marshal.StringToHGlobalAnsi(wnASPIDLLPath);
 			IntPtr ptr2 = Marshal.StringToHGlobalAnsi(Reserved2);
-			bool result = MCDBNET3.MCDBNET3.InitializeASPI(this.mcdb, NoInternalASPI, (sbyte*)((void*)ptr), (uint)Reserved1, (sbyte*)((void*)ptr2));
+			bool result = MCDBNET3.MCDBNET3.InitializeASPI(this.mcdb, NoInternalASPI, (sbyte*)ptr, (uint)Reserved1, (sbyte*)ptr2);
 			Marshal.FreeHGlobal(ptr);
 			Marshal.FreeHGlobal(ptr2);
 			return result;
@@ -124,7 +124,7 @@ namespace LorbeZo
 		public void ClearAllEx(int Reserved1, string Reserved2)
 		{
 			IntPtr ptr = Marshal.StringToHGlobalAnsi(Reserved2);
-			MCDBNET3.MCDBNET3.clear_all_ex(this.mcdb, (uint)Reserved1, (sbyte*)((void*)ptr));
+			MCDBNET3.MCDBNET3.clear_all_ex(this.mcdb, (uint)Reserved1, (sbyte*)ptr);
 			Marshal.FreeHGlobal(ptr);
 		}
 		[return: MarshalAs(UnmanagedType.I1)]
@@ -181,7 +181,7 @@ namespace LorbeZo
 			set
 			{
 				IntPtr ptr = Marshal.StringToHGlobalUni(value);
-				MCDBNET3.MCDBNET3.put_VolumeID(this.mcdb, (char*)((void*)ptr));
+				MCDBNET3.MCDBNET3.put_VolumeID(this.mcdb, (char*)ptr);
 				Marshal.FreeHGlobal(ptr);
 			}
 		}
@@ -270,7 +270,7 @@ namespace LorbeZo
 		{
 			IntPtr ptr = Marshal.StringToHGlobalUni(DestinationDir);
 			// The session number is cut to one byte; 256 becomes 0.
-			int result = MCDBNET3.MCDBNET3.ImportSession(this.mcdb, (byte)SessionNo, (char*)((void*)ptr));
+			int result = MCDBNET3.MCDBNET3.ImportSession(this.mcdb, (byte)SessionNo, (char*)ptr);
 			Marshal.FreeHGlobal(ptr);
 			return result;
 		}
@@ -298,7 +298,7 @@ namespace LorbeZo
 		public bool BootImage(string Path)
 		{
 			IntPtr ptr = Marshal.StringToHGlobalAnsi(Path);
-			bool result = MCDBNET3.MCDBNET3.BootImage(this.mcdb, (sbyte*)((void*)ptr));
+			bool result = MCDBNET3.MCDBNET3.BootImage(this.mcdb, (sbyte*)ptr);
 			Marshal.FreeHGlobal(ptr);
 			return result;
 		}
@@ -308,7 +308,7 @@ namespace LorbeZo
 			IntPtr ptr2 = Marshal.StringToHGlobalUni(DestinationDir);
 			IntPtr ptr3 = Marshal.StringToHGlobalUni(LongFileName);
 			IntPtr ptr4 = Marshal.StringToHGlobalUni(ShortFileName);
-			int result = MCDBNET3.MCDBNET3.CreateSmartReference(this.mcdb, (char*)((void*)ptr), (char*)((void*)ptr2), (char*)((void*)ptr3), (char*)((void*)ptr4));
+			int result = MCDBNET3.MCDBNET3.CreateSmartReference(this.mcdb, (char*)ptr, (char*)ptr2, (char*)ptr3, (char*)ptr4);
 			Marshal.FreeHGlobal(ptr);
 			Marshal.FreeHGlobal(ptr2);
 			Marshal.FreeHGlobal(ptr3);
@@ -321,7 +321,7 @@ namespace LorbeZo
 			IntPtr ptr2 = Marshal.StringToHGlobalUni(Path);
 			// The native call takes the path first and the file name second, the reverse of the
 			// order the strings are converted in.
-			int result = MCDBNET3.MCDBNET3.InsertFile(this.mcdb, (char*)((void*)ptr2), (char*)((void*)ptr));
+			int result = MCDBNET3.MCDBNET3.InsertFile(this.mcdb, (char*)ptr2, (char*)ptr);
 			Marshal.FreeHGlobal(ptr);
 			Marshal.FreeHGlobal(ptr2);
 			return result;
@@ -331,7 +331,7 @@ namespace LorbeZo
 			IntPtr ptr = Marshal.StringToHGlobalUni(DirName);
 			IntPtr ptr2 = Marshal.StringToHGlobalUni(Path);
 			// As in InsertFile, the path is passed first and the directory name second.
-			int result = MCDBNET3.MCDBNET3.CreateDir(this.mcdb, (char*)((void*)ptr2), (char*)((void*)ptr));
+			int result = MCDBNET3.MCDBNET3.CreateDir(this.mcdb, (char*)ptr2, (char*)ptr);
 			Marshal.FreeHGlobal(ptr);
 			Marshal.FreeHGlobal(ptr2);
 			return result;
@@ -343,7 +343,7 @@ namespace LorbeZo
 			IntPtr ptr3 = Marshal.StringToHGlobalUni(LongNameOnDisc);
 			IntPtr ptr4 = Marshal.StringToHGlobalUni(ShortNameOnDisc);
 			// The native order is path, file name, long name, short name.
-			int result = MCDBNET3.MCDBNET3.InsertFileWithName(this.mcdb, (char*)((void*)ptr2), (char*)((void*)ptr), (char*)((void*)ptr3), (char*)((void*)ptr4));
+			int result = MCDBNET3.MCDBNET3.InsertFileWithName(this.mcdb, (char*)ptr2, (char*)ptr, (char*)ptr3, (char*)ptr4);
 			Marshal.FreeHGlobal(ptr);
 			Marshal.FreeHGlobal(ptr2);
 			Marshal.FreeHGlobal(ptr3);
@@ -355,7 +355,7 @@ namespace LorbeZo
 			IntPtr ptr = Marshal.StringToHGlobalUni(DestinationPath);
 			IntPtr ptr2 = Marshal.StringToHGlobalUni(FilesPath);
 			IntPtr ptr3 = Marshal.StringToHGlobalUni(FilesSpecs);
-			int result = MCDBNET3.MCDBNET3.InsertDir(this.mcdb, (char*)((void*)ptr), (char*)((void*)ptr2), (char*)((void*)ptr3), Recursive, SavePath);
+			int result = MCDBNET3.MCDBNET3.InsertDir(this.mcdb, (char*)ptr, (char*)ptr2, (char*)ptr3, Recursive, SavePath);
 			Marshal.FreeHGlobal(ptr);
 			Marshal.FreeHGlobal(ptr2);
 			Marshal.FreeHGlobal(ptr3);
@@ -847,7 +847,7 @@ namespace LorbeZo
 				this.mcdb.Handle = (HWND__*)handle.ToInt32();
 				// The two-byte buffer is used by the verify case to split WParam into its two
 				// bytes; it is released in dtor_MsgControl.
-				this.vew = (VERIFYEVENTWORD*)((void*)Marshal.AllocHGlobal(2));
+				this.vew = (VERIFYEVENTWORD*)Marshal.AllocHGlobal(2);
 			}
 
 			
@@ -923,7 +923,7 @@ namespace LorbeZo
 							IntPtr wParam3 = m.WParam;
 							*(short*)this.vew = (short)wParam3.ToInt32();
 							byte failed4;
-							if (*(sbyte*)((void*)this.vew) != 0)
+							if (*(sbyte*)this.vew != 0)
 							{
 								failed4 = 1;
 							}
