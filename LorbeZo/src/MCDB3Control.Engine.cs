@@ -34,17 +34,17 @@ namespace LorbeZo
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool BuildISOImage(string FileName)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalUni(FileName);
-			bool result = MCDBNET3.MCDBNET3.BuildISOImage(this.mcdb, (char*)ptr);
-			Marshal.FreeHGlobal(ptr);
+			IntPtr nativeFileName = Marshal.StringToHGlobalUni(FileName);
+			bool result = MCDBNET3.MCDBNET3.BuildISOImage(this.mcdb, (char*)nativeFileName);
+			Marshal.FreeHGlobal(nativeFileName);
 			return result;
 		}
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool BurnISOImage(string FileName)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalUni(FileName);
-			bool result = MCDBNET3.MCDBNET3.BurnISOImage(this.mcdb, (char*)ptr);
-			Marshal.FreeHGlobal(ptr);
+			IntPtr nativeFileName = Marshal.StringToHGlobalUni(FileName);
+			bool result = MCDBNET3.MCDBNET3.BurnISOImage(this.mcdb, (char*)nativeFileName);
+			Marshal.FreeHGlobal(nativeFileName);
 			return result;
 		}
 		public string ErrorString()

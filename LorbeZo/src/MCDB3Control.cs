@@ -102,11 +102,11 @@ namespace LorbeZo
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool InitializeASPI([MarshalAs(UnmanagedType.I1)] bool NoInternalASPI, string wnASPIDLLPath, int Reserved1, string Reserved2)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalAnsi(wnASPIDLLPath);
-			IntPtr ptr2 = Marshal.StringToHGlobalAnsi(Reserved2);
-			bool result = MCDBNET3.MCDBNET3.InitializeASPI(this.mcdb, NoInternalASPI, (sbyte*)ptr, (uint)Reserved1, (sbyte*)ptr2);
-			Marshal.FreeHGlobal(ptr);
-			Marshal.FreeHGlobal(ptr2);
+			IntPtr nativeDLLPath = Marshal.StringToHGlobalAnsi(wnASPIDLLPath);
+			IntPtr nativeReserved2 = Marshal.StringToHGlobalAnsi(Reserved2);
+			bool result = MCDBNET3.MCDBNET3.InitializeASPI(this.mcdb, NoInternalASPI, (sbyte*)nativeDLLPath, (uint)Reserved1, (sbyte*)nativeReserved2);
+			Marshal.FreeHGlobal(nativeDLLPath);
+			Marshal.FreeHGlobal(nativeReserved2);
 			return result;
 		}
 		[return: MarshalAs(UnmanagedType.I1)]
@@ -123,9 +123,9 @@ namespace LorbeZo
 
 		public void ClearAllEx(int Reserved1, string Reserved2)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalAnsi(Reserved2);
-			MCDBNET3.MCDBNET3.clear_all_ex(this.mcdb, (uint)Reserved1, (sbyte*)ptr);
-			Marshal.FreeHGlobal(ptr);
+			IntPtr nativeReserved2 = Marshal.StringToHGlobalAnsi(Reserved2);
+			MCDBNET3.MCDBNET3.clear_all_ex(this.mcdb, (uint)Reserved1, (sbyte*)nativeReserved2);
+			Marshal.FreeHGlobal(nativeReserved2);
 		}
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool EraseDisc([MarshalAs(UnmanagedType.I1)] bool Quick)
@@ -180,9 +180,9 @@ namespace LorbeZo
 			}
 			set
 			{
-				IntPtr ptr = Marshal.StringToHGlobalUni(value);
-				MCDBNET3.MCDBNET3.put_VolumeID(this.mcdb, (char*)ptr);
-				Marshal.FreeHGlobal(ptr);
+				IntPtr nativeVolumeID = Marshal.StringToHGlobalUni(value);
+				MCDBNET3.MCDBNET3.put_VolumeID(this.mcdb, (char*)nativeVolumeID);
+				Marshal.FreeHGlobal(nativeVolumeID);
 			}
 		}
 		public bool FinalizeDisc
@@ -268,10 +268,10 @@ namespace LorbeZo
 
 		public int ImportSession(int SessionNo, string DestinationDir)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalUni(DestinationDir);
+			IntPtr nativeDestinationDir = Marshal.StringToHGlobalUni(DestinationDir);
 			// The session number is cut to one byte; 256 becomes 0.
-			int result = MCDBNET3.MCDBNET3.ImportSession(this.mcdb, (byte)SessionNo, (char*)ptr);
-			Marshal.FreeHGlobal(ptr);
+			int result = MCDBNET3.MCDBNET3.ImportSession(this.mcdb, (byte)SessionNo, (char*)nativeDestinationDir);
+			Marshal.FreeHGlobal(nativeDestinationDir);
 			return result;
 		}
 		public int Prepare()
@@ -297,68 +297,68 @@ namespace LorbeZo
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool BootImage(string Path)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalAnsi(Path);
-			bool result = MCDBNET3.MCDBNET3.BootImage(this.mcdb, (sbyte*)ptr);
-			Marshal.FreeHGlobal(ptr);
+			IntPtr nativePath = Marshal.StringToHGlobalAnsi(Path);
+			bool result = MCDBNET3.MCDBNET3.BootImage(this.mcdb, (sbyte*)nativePath);
+			Marshal.FreeHGlobal(nativePath);
 			return result;
 		}
 		public int CreateSmartReference(string ReferenceToFile, string DestinationDir, string LongFileName, string ShortFileName)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalUni(ReferenceToFile);
-			IntPtr ptr2 = Marshal.StringToHGlobalUni(DestinationDir);
-			IntPtr ptr3 = Marshal.StringToHGlobalUni(LongFileName);
-			IntPtr ptr4 = Marshal.StringToHGlobalUni(ShortFileName);
-			int result = MCDBNET3.MCDBNET3.CreateSmartReference(this.mcdb, (char*)ptr, (char*)ptr2, (char*)ptr3, (char*)ptr4);
-			Marshal.FreeHGlobal(ptr);
-			Marshal.FreeHGlobal(ptr2);
-			Marshal.FreeHGlobal(ptr3);
-			Marshal.FreeHGlobal(ptr4);
+			IntPtr nativeReferenceToFile = Marshal.StringToHGlobalUni(ReferenceToFile);
+			IntPtr nativeDestinationDir = Marshal.StringToHGlobalUni(DestinationDir);
+			IntPtr nativeLongFileName = Marshal.StringToHGlobalUni(LongFileName);
+			IntPtr nativeShortFileName = Marshal.StringToHGlobalUni(ShortFileName);
+			int result = MCDBNET3.MCDBNET3.CreateSmartReference(this.mcdb, (char*)nativeReferenceToFile, (char*)nativeDestinationDir, (char*)nativeLongFileName, (char*)nativeShortFileName);
+			Marshal.FreeHGlobal(nativeReferenceToFile);
+			Marshal.FreeHGlobal(nativeDestinationDir);
+			Marshal.FreeHGlobal(nativeLongFileName);
+			Marshal.FreeHGlobal(nativeShortFileName);
 			return result;
 		}
 		public int InsertFile(string Path, string FileName)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalUni(FileName);
-			IntPtr ptr2 = Marshal.StringToHGlobalUni(Path);
+			IntPtr nativeFileName = Marshal.StringToHGlobalUni(FileName);
+			IntPtr nativePath = Marshal.StringToHGlobalUni(Path);
 			// The native call takes the path first and the file name second, the reverse of the
 			// order the strings are converted in.
-			int result = MCDBNET3.MCDBNET3.InsertFile(this.mcdb, (char*)ptr2, (char*)ptr);
-			Marshal.FreeHGlobal(ptr);
-			Marshal.FreeHGlobal(ptr2);
+			int result = MCDBNET3.MCDBNET3.InsertFile(this.mcdb, (char*)nativePath, (char*)nativeFileName);
+			Marshal.FreeHGlobal(nativeFileName);
+			Marshal.FreeHGlobal(nativePath);
 			return result;
 		}
 		public int CreateDir(string Path, string DirName)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalUni(DirName);
-			IntPtr ptr2 = Marshal.StringToHGlobalUni(Path);
+			IntPtr nativeDirName = Marshal.StringToHGlobalUni(DirName);
+			IntPtr nativePath = Marshal.StringToHGlobalUni(Path);
 			// As in InsertFile, the path is passed first and the directory name second.
-			int result = MCDBNET3.MCDBNET3.CreateDir(this.mcdb, (char*)ptr2, (char*)ptr);
-			Marshal.FreeHGlobal(ptr);
-			Marshal.FreeHGlobal(ptr2);
+			int result = MCDBNET3.MCDBNET3.CreateDir(this.mcdb, (char*)nativePath, (char*)nativeDirName);
+			Marshal.FreeHGlobal(nativeDirName);
+			Marshal.FreeHGlobal(nativePath);
 			return result;
 		}
 		public int InsertFileWithName(string Path, string FileName, string LongNameOnDisc, string ShortNameOnDisc)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalUni(FileName);
-			IntPtr ptr2 = Marshal.StringToHGlobalUni(Path);
-			IntPtr ptr3 = Marshal.StringToHGlobalUni(LongNameOnDisc);
-			IntPtr ptr4 = Marshal.StringToHGlobalUni(ShortNameOnDisc);
+			IntPtr nativeFileName = Marshal.StringToHGlobalUni(FileName);
+			IntPtr nativePath = Marshal.StringToHGlobalUni(Path);
+			IntPtr nativeLongName = Marshal.StringToHGlobalUni(LongNameOnDisc);
+			IntPtr nativeShortName = Marshal.StringToHGlobalUni(ShortNameOnDisc);
 			// The native order is path, file name, long name, short name.
-			int result = MCDBNET3.MCDBNET3.InsertFileWithName(this.mcdb, (char*)ptr2, (char*)ptr, (char*)ptr3, (char*)ptr4);
-			Marshal.FreeHGlobal(ptr);
-			Marshal.FreeHGlobal(ptr2);
-			Marshal.FreeHGlobal(ptr3);
-			Marshal.FreeHGlobal(ptr4);
+			int result = MCDBNET3.MCDBNET3.InsertFileWithName(this.mcdb, (char*)nativePath, (char*)nativeFileName, (char*)nativeLongName, (char*)nativeShortName);
+			Marshal.FreeHGlobal(nativeFileName);
+			Marshal.FreeHGlobal(nativePath);
+			Marshal.FreeHGlobal(nativeLongName);
+			Marshal.FreeHGlobal(nativeShortName);
 			return result;
 		}
 		public int InsertDir(string DestinationPath, string FilesPath, string FilesSpecs, [MarshalAs(UnmanagedType.I1)] bool Recursive, [MarshalAs(UnmanagedType.I1)] bool SavePath)
 		{
-			IntPtr ptr = Marshal.StringToHGlobalUni(DestinationPath);
-			IntPtr ptr2 = Marshal.StringToHGlobalUni(FilesPath);
-			IntPtr ptr3 = Marshal.StringToHGlobalUni(FilesSpecs);
-			int result = MCDBNET3.MCDBNET3.InsertDir(this.mcdb, (char*)ptr, (char*)ptr2, (char*)ptr3, Recursive, SavePath);
-			Marshal.FreeHGlobal(ptr);
-			Marshal.FreeHGlobal(ptr2);
-			Marshal.FreeHGlobal(ptr3);
+			IntPtr nativeDestinationPath = Marshal.StringToHGlobalUni(DestinationPath);
+			IntPtr nativeFilesPath = Marshal.StringToHGlobalUni(FilesPath);
+			IntPtr nativeFilesSpecs = Marshal.StringToHGlobalUni(FilesSpecs);
+			int result = MCDBNET3.MCDBNET3.InsertDir(this.mcdb, (char*)nativeDestinationPath, (char*)nativeFilesPath, (char*)nativeFilesSpecs, Recursive, SavePath);
+			Marshal.FreeHGlobal(nativeDestinationPath);
+			Marshal.FreeHGlobal(nativeFilesPath);
+			Marshal.FreeHGlobal(nativeFilesSpecs);
 			return result;
 		}
 		public int CachePosition()
