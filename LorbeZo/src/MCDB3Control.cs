@@ -474,7 +474,7 @@ namespace LorbeZo
 		{
 			get
 			{
-				return MCDBNET3.MCDBNET3.get_PostGapSize(this.mcdb); ;
+				return MCDBNET3.MCDBNET3.get_PostGapSize(this.mcdb);
 			}
 			set
 			{
@@ -520,7 +520,7 @@ namespace LorbeZo
 					}
 					finally
 					{
-						((IDisposable)this.msgControl).Dispose();
+						this.msgControl.Dispose();
 					}
 				}
 			}
@@ -562,8 +562,7 @@ namespace LorbeZo
 			// The handler list is read once into a local, so a handler removed on another thread
 			// after this read is still called this time, and a concurrent removal cannot cause a
 			// null call.
-			DoneEvent onEraseDone = null;
-			onEraseDone = this.eraseDoneHandler;
+			DoneEvent onEraseDone = this.eraseDoneHandler;
 			if (onEraseDone != null)
 			{
 				onEraseDone(value0, value1);
@@ -585,8 +584,7 @@ namespace LorbeZo
 		[SpecialName]
 		protected void raise_OnWriteDone(int value0, [MarshalAs(UnmanagedType.I1)] bool value1)
 		{
-			DoneEvent onWriteDone = null;
-			onWriteDone = this.writeDoneHandler;
+			DoneEvent onWriteDone = this.writeDoneHandler;
 			if (onWriteDone != null)
 			{
 				onWriteDone(value0, value1);
@@ -608,8 +606,7 @@ namespace LorbeZo
 		[SpecialName]
 		protected void raise_OnSmartReferencesGenDone([MarshalAs(UnmanagedType.I1)] bool value0, long value1)
 		{
-			SmartReferencesGenDoneEvent onSmartReferencesGenDone = null;
-			onSmartReferencesGenDone = this.smartReferencesGenDoneHandler;
+			SmartReferencesGenDoneEvent onSmartReferencesGenDone = this.smartReferencesGenDoneHandler;
 			if (onSmartReferencesGenDone != null)
 			{
 				onSmartReferencesGenDone(value0, value1);
@@ -631,8 +628,7 @@ namespace LorbeZo
 		[SpecialName]
 		protected void raise_OnVerifyDone(int value0, int value1, [MarshalAs(UnmanagedType.I1)] bool value2)
 		{
-			VerifyDoneEvent onVerifyDone = null;
-			onVerifyDone = this.verifyDoneHandler;
+			VerifyDoneEvent onVerifyDone = this.verifyDoneHandler;
 			if (onVerifyDone != null)
 			{
 				onVerifyDone(value0, value1, value2);
@@ -843,8 +839,7 @@ namespace LorbeZo
 			public unsafe void SetMCDBControl(MCDBControl TheMCDB)
 			{
 				this.mcdb = TheMCDB;
-				IntPtr handle = this.Handle;
-				this.mcdb.Handle = (HWND__*)handle.ToInt32();
+				this.mcdb.Handle = (HWND__*)this.Handle.ToInt32();
 				// The two-byte buffer is used by the verify case to split WParam into its two
 				// bytes; it is released in dtor_MsgControl.
 				this.vew = (VERIFYEVENTWORD*)Marshal.AllocHGlobal(2);
@@ -863,34 +858,12 @@ namespace LorbeZo
 						{
 							// For write-done, WParam is the device id and any nonzero LParam means
 							// the write failed.
-							IntPtr deviceId2 = m.LParam;
-							byte failed2;
-							if (deviceId2.ToInt32() != 0)
-							{
-								failed2 = 1;
-							}
-							else
-							{
-								failed2 = 0;
-							}
-							IntPtr deviceId = m.WParam;
-							this.mcdb.FireWriteDone(deviceId.ToInt32(), failed2 != 0);
+							this.mcdb.FireWriteDone(m.WParam.ToInt32(), m.LParam.ToInt32() != 0);
 							break;
 						}
 					case 1:
 						{
-							IntPtr lParam = m.LParam;
-							byte failed;
-							if (lParam.ToInt32() != 0)
-							{
-								failed = 1;
-							}
-							else
-							{
-								failed = 0;
-							}
-							IntPtr wParam = m.WParam;
-							this.mcdb.FireEraseDone(wParam.ToInt32(), failed != 0);
+							this.mcdb.FireEraseDone(m.WParam.ToInt32(), m.LParam.ToInt32() != 0);
 							break;
 						}
 					case 2:
@@ -898,20 +871,9 @@ namespace LorbeZo
 							// The parameters are swapped compared with the write and erase cases:
 							// here WParam carries the failure flag and LParam the number of saved
 							// bytes.
-							IntPtr lParam3 = m.LParam;
-							IntPtr wParam4 = m.WParam;
-							byte failed3;
-							if (wParam4.ToInt32() != 0)
-							{
-								failed3 = 1;
-							}
-							else
-							{
-								failed3 = 0;
-							}
 							// LParam is read with ToInt32, so the saved-byte count reaching the
 							// long parameter never exceeds the int range.
-							this.mcdb.FireOnSmartReferencesGenDone(failed3 != 0, lParam3.ToInt32());
+							this.mcdb.FireOnSmartReferencesGenDone(m.WParam.ToInt32() != 0, m.LParam.ToInt32());
 							break;
 						}
 					case 3:
@@ -920,20 +882,9 @@ namespace LorbeZo
 							// byte is the failure flag and the next byte is the device id. For
 							// example, WParam 0x0301 gives failed = true and DeviceId = 3; 0x0200
 							// gives failed = false and DeviceId = 2.
-							IntPtr wParam3 = m.WParam;
-							*(short*)this.vew = (short)wParam3.ToInt32();
-							byte failed4;
-							if (*(sbyte*)this.vew != 0)
-							{
-								failed4 = 1;
-							}
-							else
-							{
-								failed4 = 0;
-							}
+							*(short*)this.vew = (short)m.WParam.ToInt32();
 							// For verify events LParam carries the file id, not a failure flag.
-							IntPtr lParam2 = m.LParam;
-							this.mcdb.FireVerifyDone(*((byte*)this.vew + 1), lParam2.ToInt32(), failed4 != 0);
+							this.mcdb.FireVerifyDone(*((byte*)this.vew + 1), m.LParam.ToInt32(), *(sbyte*)this.vew != 0);
 							break;
 						}
 					case 4:
