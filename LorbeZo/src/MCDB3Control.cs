@@ -504,9 +504,9 @@ namespace LorbeZo
 		/// last; the nested finally blocks make sure the window is disposed even if an earlier step
 		/// throws.
 		/// </summary>
-		protected override void Dispose([MarshalAs(UnmanagedType.I1)] bool A_0)
+		protected override void Dispose([MarshalAs(UnmanagedType.I1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				try
 				{
@@ -557,7 +557,7 @@ namespace LorbeZo
 			}
 		}
 		[SpecialName]
-		protected void raise_OnEraseDone(int value0, [MarshalAs(UnmanagedType.I1)] bool value1)
+		protected void raise_OnEraseDone(int DeviceId, [MarshalAs(UnmanagedType.I1)] bool Failed)
 		{
 			// The handler list is read once into a local, so a handler removed on another thread
 			// after this read is still called this time, and a concurrent removal cannot cause a
@@ -565,7 +565,7 @@ namespace LorbeZo
 			DoneEvent onEraseDone = this.eraseDoneHandler;
 			if (onEraseDone != null)
 			{
-				onEraseDone(value0, value1);
+				onEraseDone(DeviceId, Failed);
 			}
 		}
 		public event DoneEvent OnWriteDone
@@ -582,12 +582,12 @@ namespace LorbeZo
 			}
 		}
 		[SpecialName]
-		protected void raise_OnWriteDone(int value0, [MarshalAs(UnmanagedType.I1)] bool value1)
+		protected void raise_OnWriteDone(int DeviceId, [MarshalAs(UnmanagedType.I1)] bool Failed)
 		{
 			DoneEvent onWriteDone = this.writeDoneHandler;
 			if (onWriteDone != null)
 			{
-				onWriteDone(value0, value1);
+				onWriteDone(DeviceId, Failed);
 			}
 		}
 		public event SmartReferencesGenDoneEvent OnSmartReferencesGenDone
@@ -604,12 +604,12 @@ namespace LorbeZo
 			}
 		}
 		[SpecialName]
-		protected void raise_OnSmartReferencesGenDone([MarshalAs(UnmanagedType.I1)] bool value0, long value1)
+		protected void raise_OnSmartReferencesGenDone([MarshalAs(UnmanagedType.I1)] bool Failed, long SavedBytes)
 		{
 			SmartReferencesGenDoneEvent onSmartReferencesGenDone = this.smartReferencesGenDoneHandler;
 			if (onSmartReferencesGenDone != null)
 			{
-				onSmartReferencesGenDone(value0, value1);
+				onSmartReferencesGenDone(Failed, SavedBytes);
 			}
 		}
 		public event VerifyDoneEvent OnVerifyDone
@@ -626,12 +626,12 @@ namespace LorbeZo
 			}
 		}
 		[SpecialName]
-		protected void raise_OnVerifyDone(int value0, int value1, [MarshalAs(UnmanagedType.I1)] bool value2)
+		protected void raise_OnVerifyDone(int DeviceId, int FileId, [MarshalAs(UnmanagedType.I1)] bool Failed)
 		{
 			VerifyDoneEvent onVerifyDone = this.verifyDoneHandler;
 			if (onVerifyDone != null)
 			{
-				onVerifyDone(value0, value1, value2);
+				onVerifyDone(DeviceId, FileId, Failed);
 			}
 		}
 		/// <summary>
@@ -896,9 +896,9 @@ namespace LorbeZo
 				base.WndProc(ref m);
 			}
 
-			protected override void Dispose([MarshalAs(UnmanagedType.I1)] bool A_0)
+			protected override void Dispose([MarshalAs(UnmanagedType.I1)] bool disposing)
 			{
-				if (A_0)
+				if (disposing)
 				{
 					try
 					{
