@@ -64,13 +64,13 @@ namespace FullDemo
         private System.ComponentModel.IContainer components;
 		/// <summary>
 		/// This array is indexed by the medium code from DiscIs. Slots 0 to 17 are filled in
-		/// Form1_Load.
+		/// MainForm_Load.
 		/// </summary>
 		private string[] Mediums = new string[19];
         /// <summary>
         /// This holds the direction, +1 or -1, of the erase progress bounce.
         /// </summary>
-        int i2 = 1;
+        int eraseDirection = 1;
         
         /// <summary>
         /// This is set only when the ISO entry is chosen and the save dialog is confirmed.
@@ -291,7 +291,7 @@ namespace FullDemo
             this.bErase.Size = new System.Drawing.Size(81, 23);
             this.bErase.TabIndex = 37;
             this.bErase.Text = "Erase";
-            this.bErase.Click += new System.EventHandler(this.bErase_Click_1);
+            this.bErase.Click += new System.EventHandler(this.bErase_Click);
             // 
             // bBurn
             // 
@@ -440,7 +440,7 @@ namespace FullDemo
             // 
             this.mnuFiles.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.MenuItem3});
-            this.mnuFiles.Popup += new System.EventHandler(this.ContextMenu1_Popup);
+            this.mnuFiles.Popup += new System.EventHandler(this.mnuFiles_Popup);
             // 
             // MenuItem3
             // 
@@ -617,7 +617,7 @@ namespace FullDemo
             this.Name = "MainForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Magic CD/DVD Burner (.NET) Demo";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.MainForm_Load);
             this.Panel2.ResumeLayout(false);
             this.Panel7.ResumeLayout(false);
             this.Panel8.ResumeLayout(false);
@@ -633,7 +633,7 @@ namespace FullDemo
  
 		#endregion
 
-        private void Form1_Load(System.Object sender, System.EventArgs e)
+        private void MainForm_Load(System.Object sender, System.EventArgs e)
         {
             
             Mediums[0] = "UNKNOWN";
@@ -739,7 +739,7 @@ namespace FullDemo
             McdbControl1.LoadMedium();
         }
 
-        private void bErase_Click_1(object sender, System.EventArgs e)
+        private void bErase_Click(object sender, System.EventArgs e)
         {
             if (McdbControl1.Erasable())
             {
@@ -764,7 +764,7 @@ namespace FullDemo
             AppendLog(MTINFO, "Drive is Ready? " + McdbControl1.TestUnitReady());
             AppendLog(MTINFO, "Drive is Burner? " + McdbControl1.DeviceIsBurner());
             // DiscIs must return 0 to 18 to index Mediums. Codes 7, 8 and 9 all read DVD-RW.
-            AppendLog(MTINFO, "Disc in Drive is " + Mediums[Convert.ToInt32(McdbControl1.DiscIs())]);
+            AppendLog(MTINFO, "Disc in Drive is " + Mediums[McdbControl1.DiscIs()]);
             Blf = McdbControl1.FreeBlocksOnDisc();
             Blt = McdbControl1.TotalBlocksOnDisc();
             // Blocks are 2048 bytes. For example, 359,847 blocks × 2048 / 1024 / 1024 gives 702.83
@@ -804,7 +804,7 @@ namespace FullDemo
 
         }
         
-        private void ContextMenu1_Popup(object sender, System.EventArgs e)
+        private void mnuFiles_Popup(object sender, System.EventArgs e)
         {
             if (clbFiles.SelectedIndex == -1)
                 MenuItem3.Enabled = false;
@@ -831,11 +831,8 @@ namespace FullDemo
                 McdbControl1.ImportSession(0, "\\");
 
 
-            string sFileName;
-
-            foreach (string sFile in clbFiles.Items)
+            foreach (string sFileName in clbFiles.Items)
             {
-                sFileName = sFile;
                 // Folders are added with all their contents under the disc root. The Save Path
                 // toggle is passed through for folders only.
                 if ((Microsoft.VisualBasic.FileSystem.GetAttr(sFileName) & Microsoft.VisualBasic.FileAttribute.Directory) == Microsoft.VisualBasic.FileAttribute.Directory)
@@ -1002,13 +999,14 @@ namespace FullDemo
             else if (State == ComponentStates.Erasing)
             {
                 pb.Maximum = 100;
-                // Erasing reports no progress, so the bar bounces back and forth. i2 flips sign
-                // once Value passes 99 or drops below 1, which keeps Value between 0 and 100.
+                // Erasing reports no progress, so the bar bounces back and forth. eraseDirection
+                // flips sign once Value passes 99 or drops below 1, which keeps Value between 0
+                // and 100.
                 if (pb.Value > 99 || pb.Value < 1)
                 {
-                    i2 *= -1;
+                    eraseDirection *= -1;
                 }
-                pb.Value = pb.Value + i2;
+                pb.Value = pb.Value + eraseDirection;
                 msg.Text = "Erasing ...";
             }
             else if (State == ComponentStates.ClosingTrack)
@@ -1094,7 +1092,7 @@ namespace FullDemo
             double cd;
             // Medium codes from 4 upward use the 1x DVD rate of 1385 KB/s. Lower codes use the 1x
             // CD rate of 176.46 KB/s.
-            if (Convert.ToInt32(McdbControl1.DiscIs()) >= 4)
+            if (McdbControl1.DiscIs() >= 4)
             {
                 cd = 1385.0;
             }
